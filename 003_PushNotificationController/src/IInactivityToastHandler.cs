@@ -1,0 +1,7 @@
+namespace PushNotificationController
+{
+    public interface IInactivityToastHandler
+    {
+        void ClearInactivityToastHistory(string tag,string group);
+    }
+}

@@ -1,0 +1,17 @@
+using System.Net.NetworkInformation;
+using System.Security.Policy;
+using UniversalBeacon.Library.Core.Entities;
+using WinDocker.Properties;
+
+namespace WinDocker
+{
+    public enum HubBeaconStatus
+    {
+        StatusDisconnected,
+        StatusMirror,
+        StatusExtend,
+        StatusConnecting,
+        StatusDisconnecting,
+        StatusNeedRestart
+    }
+}

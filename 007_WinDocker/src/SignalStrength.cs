@@ -1,0 +1,11 @@
+using UniversalBeacon.Library.Core.Entities;
+
+namespace WinDocker
+{
+    public enum SignalStrength
+    {
+        Low,
+        Medium,
+        High
+    }
+}
