@@ -19,7 +19,7 @@ namespace Dazzle.BaseClassLibrary.ConnectionLease
 {
 	/// <summary>
 	/// What a connection lease launch reports back for a resource: the ICA launch must resume,
-	/// or a telemetry launch succeeded or failed. One handler a resource, used once.
+	/// or a telemetry launch succeeded or failed. One handler a resource, used by the launch's answer.
 	/// </summary>
 	public class LaunchHandler
 	{
@@ -33,6 +33,18 @@ namespace Dazzle.BaseClassLibrary.ConnectionLease
 		{
 			lock (handlers)
 				handlers[resourceId] = handler;
+		}
+
+		public static bool IsPending(string resourceId)
+		{
+			lock (handlers)
+				return handlers.ContainsKey(resourceId);
+		}
+
+		// The lease launch answered with nothing to raise.
+		public static void Remove(string resourceId)
+		{
+			Take(resourceId);
 		}
 
 		static LaunchHandler Take(string resourceId)

@@ -1,10 +1,7 @@
-using Dazzle.BaseClassLibrary.Delivery;
 using Dazzle.BaseClassLibrary.SessionLaunchEvent;
 using Dazzle.Logger;
 using Dazzle.Model;
 using Newtonsoft.Json;
-using StartMode = Dazzle.BaseClassLibrary.Delivery.CLResource.StartMode;
-using SessionState = Dazzle.BaseClassLibrary.Delivery.ConnectionLease.SessionState;
 
 namespace Dazzle.Launcher
 {

@@ -2,7 +2,6 @@ using System;
 using Dazzle.BaseClassLibrary.SessionLaunchEvent;
 using Dazzle.LaunchUtils;
 using Dazzle.Model;
-using BaseClassLibrary;
 
 namespace Dazzle.Launcher
 {

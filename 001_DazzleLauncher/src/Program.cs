@@ -1,4 +1,6 @@
+using System;
 using System.IO.Pipes;
+using System.Linq;
 using System.Web;
 using System.Runtime.InteropServices;
 using System.Windows;
@@ -7,17 +9,13 @@ using System.Windows.Threading;
 using System.Web.Util;
 
 using Dazzle.BaseClassLibrary;
-using Dazzle.BaseClassLibrary.ErrorLib;
-using Dazzle.BaseClassLibrary.LogDelivery;
-using Dazzle.BaseClassLibrary.Logger;
 using Dazzle.BaseClassLibrary.SessionLaunchEvent;
-using ProgressBox = Dazzle.BaseClassLibrary.UI.ProgressBox;
 
 using Dazzle.Launcher.Properties;
-using Dazzle.Launcher.Resources;
-using Dazzle.BaseClassLibrary.Delivery;
 using Microsoft.Win32;
 using Microsoft.WindowsAPICodePack.Dialogs;
+using Dazzle.BaseClassLibrary.ConnectionLease;
+using Dazzle.ResourceProvider;
 
 namespace Dazzle.Launcher
 {
@@ -58,5 +56,56 @@ namespace Dazzle.Launcher
                                                     [MarshalAs(UnmanagedType.LPWStr)] string transactionId);
 
         #endregion
+    }
+
+    /// <summary>
+    /// The launcher: DazzleLauncher.exe &lt;store URL&gt; &lt;resource id&gt; launches the store's resource.
+    /// </summary>
+    public static class Program
+    {
+        public enum ReconnectAction
+        {
+            None,
+            Reconnect
+        }
+
+        public static int Main(string[] args)
+        {
+            if (args.Length != 2)
+            {
+                Console.Error.WriteLine("Usage: DazzleLauncher.exe <store URL> <resource id>");
+                return 2;
+            }
+
+            var store = new StoreProvider(args[0]);
+            bool cloudOffline = !store.Connect();
+            if (cloudOffline && store.Resources == null)
+            {
+                Console.Error.WriteLine("The store {0} cannot be reached and has no saved resources.", args[0]);
+                return 1;
+            }
+
+            var resource = store.Resources.FirstOrDefault(r => r.RID == args[1]);
+            if (resource == null)
+            {
+                Console.Error.WriteLine("The store {0} has no resource '{1}'.", args[0], args[1]);
+                return 1;
+            }
+
+            var clinfo = new CLInfo(resource.ResourceKey, resource.LaunchPreference,
+                resource.LeaseSupported && store.Settings.ConnectionLeasingEnabled, resource.LeaseType, resource.LeaseVersion, resource.FriendlyName);
+            var progress = new LaunchProgressUI();
+            Console.CancelKeyPress += (sender, e) => { progress.Cancelled = true; e.Cancel = true; };
+
+            LaunchResult result = ICARunner.Launch(store, null, new LaunchMode(progress), resource.RID, resource.RID, resource.LaunchCommandLine,
+                ReconnectAction.None, resource.IsPreLaunchResource, ICARunner.strJasonParam, Guid.NewGuid().ToString(), resource.VPrefer, clinfo, cloudOffline);
+            Console.WriteLine("Launch of {0} ({1}): {2}", resource.FriendlyName, resource.RID, result);
+
+            // A telemetry launch is scheduled: stay until it has fired and reported.
+            while (LaunchHandler.IsPending(resource.RID) && !progress.Cancelled)
+                System.Threading.Thread.Sleep(200);
+
+            return result == LaunchResult.Success ? 0 : 1;
+        }
     }
 }

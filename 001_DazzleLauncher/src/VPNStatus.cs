@@ -1,4 +1,3 @@
-using Dazzle.BaseClassLibrary.Logger;
 using Dazzle.Logger;
 
 namespace Dazzle.Launcher

@@ -12,5 +12,21 @@ namespace Dazzle.Launcher.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("IcaClient.exe")]
+        public string IcaClientEngine {
+            get {
+                return ((string)(this["IcaClientEngine"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("ConnectionLeaseLauncher.exe")]
+        public string ConnectionLeaseLauncher {
+            get {
+                return ((string)(this["ConnectionLeaseLauncher"]));
+            }
+        }
     }
 }
