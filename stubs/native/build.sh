@@ -19,5 +19,6 @@ build "$OUT/libkernel32.so" libkernel32.so kernel32.c
 build "$OUT/libuser32.so" libuser32.so user32.c
 build "$OUT/epclient64.dll" epclient64.dll epclient.c
 build "$OUT/epclient32.dll" epclient32.dll epclient.c
+build "$OUT/Receiver/ObrotroBrandHelper.dll" ObrotroBrandHelper.dll ObrotroBrandHelper.c
 build "$OUT/Receiver/FeatureFlagHelper.dll" FeatureFlagHelper.dll FeatureFlagHelper.c
 cp FeatureFlagHelper.flags "$OUT/Receiver/"
