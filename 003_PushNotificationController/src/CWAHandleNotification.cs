@@ -7,9 +7,7 @@ using Microsoft.QueryStringDotNET;
 using Microsoft.Toolkit.Uwp.Notifications;
 using Windows.UI.Notifications;
 using Dazzle.Logger;
-using PushNotificationController.Localization.Sources;
 using System.Collections.Generic;
-using PushNotificationController.Localization.Exceptions;
 
 namespace PushNotificationController
 {
