@@ -8,6 +8,7 @@ namespace WinDocker
     public enum HubBeaconStatus
     {
         StatusDisconnected,
+        StatusAvailable = StatusDisconnected,
         StatusMirror,
         StatusExtend,
         StatusConnecting,
