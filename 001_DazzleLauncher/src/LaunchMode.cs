@@ -109,19 +109,17 @@ namespace Dazzle.Launcher
 			}
 			Tracer.ConnectionLeasing.Trace("Connection lease launcher answered {0} for {1}", answer, resourceId);
 
-			if (telemetry)
-			{
-				LaunchHandler.RaiseTelemetryLaunch(resourceId, answer == LEASE_LAUNCHED);
-				return answer == LEASE_LAUNCHED ? LaunchResult.Success : LaunchResult.FailToConnect;
-			}
-			if (answer == LEASE_NEEDS_ICA)
+			if (!telemetry && answer == LEASE_NEEDS_ICA)
 			{
 				// The ICA launch, if one waits for this answer, resumes and its result is the launch's.
 				icaResult = null;
 				LaunchHandler.RaiseResumeIcaLaunch(resourceId);
 				return icaResult ?? LaunchResult.FailToConnect;
 			}
-			LaunchHandler.Remove(resourceId);
+			if (telemetry)
+				LaunchHandler.RaiseTelemetryLaunch(resourceId, answer == LEASE_LAUNCHED);
+			else
+				LaunchHandler.Remove(resourceId);
 			return answer == LEASE_LAUNCHED ? LaunchResult.Success : LaunchResult.FailToConnect;
 		}
 	}

@@ -79,7 +79,7 @@ namespace Dazzle.Launcher
 
             var store = new StoreProvider(args[0]);
             bool cloudOffline = !store.Connect();
-            if (cloudOffline && store.Resources == null)
+            if (store.Resources == null)
             {
                 Console.Error.WriteLine("The store {0} cannot be reached and has no saved resources.", args[0]);
                 return 1;

@@ -154,7 +154,7 @@ namespace FeatureFlagDotNetHelper
 
 
         //Get the installation location from Windows Registry
-        private string GetInstallPath()
+        public static string GetInstallPath()
         {
 
             //Get Installation Folder from Windows Registeries

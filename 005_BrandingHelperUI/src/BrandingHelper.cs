@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
-using Microsoft.Win32;
 using FeatureFlagHelper = FeatureFlagDotNetHelper.FeatureFlagDotNetHelper;
 
 namespace BrandingHelper
@@ -30,7 +29,7 @@ namespace BrandingHelper
 			IntPtr handle = string.IsNullOrEmpty(path) ? IntPtr.Zero : LoadLibrary(Path.Combine(path, BrandingHelperDLL));
 			if (handle == IntPtr.Zero)
 			{
-				string installFolder = GetInstallFolder();
+				string installFolder = FeatureFlagHelper.GetInstallPath();
 				if (!string.IsNullOrEmpty(installFolder))
 					handle = LoadLibrary(installFolder + FeatureFlagHelper.Receiver + "\\" + BrandingHelperDLL);
 			}
@@ -40,20 +39,6 @@ namespace BrandingHelper
 		public static IntPtr GetProcAddress(IntPtr hModule, string procName)
 		{
 			return hModule == IntPtr.Zero ? IntPtr.Zero : GetProcAddressByName(hModule, procName);
-		}
-
-		static string GetInstallFolder()
-		{
-			foreach (RegistryKey root in new[] { Registry.LocalMachine, Registry.CurrentUser })
-			{
-				using (RegistryKey key = root.OpenSubKey(FeatureFlagHelper.CWARegistryLocation))
-				{
-					object folder = key?.GetValue(FeatureFlagHelper.CWALaunchLocation);
-					if (folder != null)
-						return folder.ToString();
-				}
-			}
-			return null;
 		}
 	}
 }

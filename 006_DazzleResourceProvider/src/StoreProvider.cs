@@ -22,6 +22,7 @@ namespace Dazzle.ResourceProvider
 		const string SitesKey = @"Software\Obrotro\Dazzle\Sites\";
 
 		readonly string baseUrl;
+		readonly string savedStateFile;
 		string launchParam = string.Empty;
 		LeasePropertiesResponseModel leaseProperties;
 
@@ -29,6 +30,8 @@ namespace Dazzle.ResourceProvider
 		{
 			ConfigURL = storeUrl;
 			baseUrl = storeUrl.TrimEnd('/');
+			savedStateFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+				"Obrotro", "Dazzle", "Stores", Uri.EscapeDataString(baseUrl) + ".xml");
 		}
 
 		public string ID { get; private set; }
@@ -41,14 +44,6 @@ namespace Dazzle.ResourceProvider
 		public ProviderSettings Settings { get; private set; }
 		public List<StoreResource> Resources { get; private set; }
 
-		string SavedStateFile
-		{
-			get
-			{
-				return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-					"Obrotro", "Dazzle", "Stores", Uri.EscapeDataString(baseUrl) + ".xml");
-			}
-		}
 
 		// Reads the store's identity and resources, and saves them. When the store cannot be reached,
 		// uses the ones saved last time (Resources stays null without any) and answers false.
@@ -68,9 +63,9 @@ namespace Dazzle.ResourceProvider
 			catch (WebException e) when (e.Response == null)
 			{
 				Tracer.Misc.Error(e, "Store " + ConfigURL + " cannot be reached, using its saved resources");
-				if (!File.Exists(SavedStateFile))
+				if (!File.Exists(savedStateFile))
 					return false;
-				doc.Load(SavedStateFile);
+				doc.Load(savedStateFile);
 				online = false;
 			}
 
@@ -83,20 +78,21 @@ namespace Dazzle.ResourceProvider
 			Settings = new ProviderSettings(SitesKey + ID);
 			Resources = store.ChildNodes.OfType<XmlElement>().Select(e => new StoreResource(e, this)).ToList();
 			if (online)
-				SaveState();
+				SaveState(store);
 			return online;
 		}
 
-		void SaveState()
+		// Saves the identity (the attributes of the list read) and each resource's server state.
+		void SaveState(XmlElement read)
 		{
 			var doc = new XmlDocument();
 			XmlElement store = (XmlElement)doc.AppendChild(doc.CreateElement("Resources"));
-			foreach (var name in new[] { "ID", "StoreGuid", "UserGuid", "UserName", "ServiceRecordId" })
-				store.SetAttribute(name, (string)GetType().GetProperty(name).GetValue(this));
+			foreach (XmlAttribute attribute in read.Attributes)
+				store.SetAttribute(attribute.Name, attribute.Value);
 			foreach (var resource in Resources)
 				resource.SaveServerStateToXml(Utils.AppendChild(store, "Resource"));
-			Directory.CreateDirectory(Path.GetDirectoryName(SavedStateFile));
-			doc.Save(SavedStateFile);
+			Directory.CreateDirectory(Path.GetDirectoryName(savedStateFile));
+			doc.Save(savedStateFile);
 		}
 
 		// A store error becomes CommsError with the store's errorId; "retry later" (503 with Retry-After) becomes RetryException.
