@@ -152,8 +152,7 @@ namespace StoreFront
 			using (var server = new StoreFrontServer(int.Parse(args[0]), data))
 			{
 				Console.WriteLine("StoreFront stand-in serving {0} at {1}", data, server.Url);
-				while (Console.ReadLine() != null)
-					;
+				Console.ReadLine();
 			}
 			return 0;
 		}
