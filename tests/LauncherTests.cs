@@ -38,6 +38,7 @@ namespace Dazzle.Tests
 				Resource("T.IcaFallbackNoLease", "<ResourceKey>k-none</ResourceKey><LaunchPreference>IcaFallbackToLease</LaunchPreference>", "vda.test:1494") +
 				Resource("T.IcaFails", "<ResourceKey>k-leased</ResourceKey><LaunchPreference>IcaFallbackToLease</LaunchPreference>", "") +
 				Resource("T.LeaseFallback", "<ResourceKey>k-none</ResourceKey><LaunchPreference>LeaseFallbackToIca</LaunchPreference>", "vda.test:1494") +
+				Resource("T.LeaseBroken", "<ResourceKey>k-broken</ResourceKey><LaunchPreference>LeaseFallbackToIca</LaunchPreference>", "vda.test:1494") +
 				Resource("T.Retry", "<RetryAfterSeconds>1</RetryAfterSeconds>", "vda.test:1494") +
 				Resource("T.Slow", "<RetryAfterSeconds>30</RetryAfterSeconds>", "vda.test:1494") +
 				Resource("T.Unavailable2", "<UnavailableTimes>2</UnavailableTimes>", "vda.test:1494") +
@@ -47,6 +48,7 @@ namespace Dazzle.Tests
 			string leases = Path.Combine(ConfigUtils.GetConnectionLeaseRootFolder(), StoreGuid, "user");
 			Directory.CreateDirectory(leases);
 			File.WriteAllText(Path.Combine(leases, "k-leased.lease"), "Address=vda-lease.test:2598\n");
+			File.WriteAllText(Path.Combine(leases, "k-broken.lease"), "Version=1\n");
 			Server = Start(DataFolder);
 		}
 
@@ -93,8 +95,13 @@ namespace Dazzle.Tests
 	/// <summary>The real launch mode, with the calls ICARunner makes on it written down.</summary>
 	class RecordingMode : ILaunchMode
 	{
-		readonly LaunchMode mode = new LaunchMode(new LaunchProgressUI());
+		readonly LaunchMode mode;
 		public readonly List<string> Calls = new List<string>();
+
+		public RecordingMode(LaunchProgressUI progress)
+		{
+			mode = new LaunchMode(progress);
+		}
 
 		public LaunchResult LaunchViaICAFile(IProvider store, IGlobalState state, string resourceId, string obrotroId, string cmdline,
 			Program.ReconnectAction icaReconnectAction, bool isRequestForPreLaunch, string strJasonLaunchParam, bool isVprefer,
@@ -132,12 +139,12 @@ namespace Dazzle.Tests
 			this.telemetry = telemetry;
 		}
 
-		static (LaunchResult, string) Launch(StoreProvider store, string rid, bool cloudOffline = false)
+		static (LaunchResult, string) Launch(StoreProvider store, string rid, bool cloudOffline = false, LaunchProgressUI progress = null)
 		{
 			var resource = store.Resources.Find(r => r.RID == rid);
 			var clinfo = new CLInfo(resource.ResourceKey, resource.LaunchPreference, resource.LeaseSupported && store.Settings.ConnectionLeasingEnabled,
 				resource.LeaseType, resource.LeaseVersion, resource.FriendlyName);
-			var mode = new RecordingMode();
+			var mode = new RecordingMode(progress ?? new LaunchProgressUI());
 			var result = ICARunner.Launch(store, null, mode, rid, rid, null, Program.ReconnectAction.None, resource.IsPreLaunchResource,
 				"", Guid.NewGuid().ToString(), false, clinfo, cloudOffline);
 			return (result, string.Join(",", mode.Calls));
@@ -172,6 +179,10 @@ namespace Dazzle.Tests
 			Assert.Equal((LaunchResult.Success, "ICA,Lease"), Launch(store, "T.IcaFails"));
 			Assert.Equal((LaunchResult.Success, "Lease,ICA"), Launch(store, "T.LeaseFallback"));
 			Assert.False(LaunchHandler.IsPending("T.LeaseFallback"));
+			Assert.Equal((LaunchResult.Success, "Lease,ICA"), Launch(store, "T.LeaseBroken"));
+
+			// Once cancelled, the failed ICA launch starts no lease launch.
+			Assert.Equal((LaunchResult.FailToConnect, "ICA,Lease"), Launch(store, "T.IcaFails", progress: new LaunchProgressUI { Cancelled = true }));
 			Assert.NotNull(Registry.GetValue(@"HKEY_CURRENT_USER\Software\Obrotro\Dazzle\Sites\" + store.ID, "LastLeaseLaunchTriggeredTime", null));
 		}
 

@@ -76,7 +76,7 @@ namespace Dazzle.Launcher
 			catch (CommsError e)
 			{
 				Tracer.Launch.Error(e, transactionId + ": getting the ICA file for " + resourceName + " failed");
-				icaResult = LaunchResult.FailToConnect;
+				icaResult = e.CredentialsFailure != CredentialsFailure.None ? LaunchResult.NeedsLogOn : LaunchResult.FailToConnect;
 			}
 			catch (Exception e)
 			{
@@ -92,6 +92,9 @@ namespace Dazzle.Launcher
 
 		public LaunchResult LaunchViaConnectionLease(IProvider store, string obrotroId, Dictionary<string, string> clLaunchArgs)
 		{
+			// Once the user has cancelled, no further launch starts.
+			if (progressUI.Cancelled)
+				return LaunchResult.FailToConnect;
 			string resourceId = clLaunchArgs["CL_RESOURCEID"];
 			bool telemetry = clLaunchArgs.ContainsKey("CL_TELEMETRY_LAUNCH");
 			Microsoft.Win32.Registry.SetValue(@"HKEY_CURRENT_USER\Software\Obrotro\Dazzle\Sites\" + store.ID,
@@ -109,9 +112,9 @@ namespace Dazzle.Launcher
 			}
 			Tracer.ConnectionLeasing.Trace("Connection lease launcher answered {0} for {1}", answer, resourceId);
 
-			if (!telemetry && answer == LEASE_NEEDS_ICA)
+			if (!telemetry && answer != LEASE_LAUNCHED)
 			{
-				// The ICA launch, if one waits for this answer, resumes and its result is the launch's.
+				// The ICA launch, if one waits for this answer (LEASE_NEEDS_ICA or a failure), resumes and its result is the launch's.
 				icaResult = null;
 				LaunchHandler.RaiseResumeIcaLaunch(resourceId);
 				return icaResult ?? LaunchResult.FailToConnect;

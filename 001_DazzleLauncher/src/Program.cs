@@ -16,6 +16,7 @@ using Microsoft.Win32;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Dazzle.BaseClassLibrary.ConnectionLease;
 using Dazzle.ResourceProvider;
+using Dazzle.Model;
 
 namespace Dazzle.Launcher
 {
@@ -78,7 +79,16 @@ namespace Dazzle.Launcher
             }
 
             var store = new StoreProvider(args[0]);
-            bool cloudOffline = !store.Connect();
+            bool cloudOffline;
+            try
+            {
+                cloudOffline = !store.Connect();
+            }
+            catch (Exception e) when (e is CommsError || e is RetryException || e is System.Xml.XmlException || e is Newtonsoft.Json.JsonException)
+            {
+                Console.Error.WriteLine("The store {0} answered with an error: {1}", args[0], e.Message);
+                return 1;
+            }
             if (store.Resources == null)
             {
                 Console.Error.WriteLine("The store {0} cannot be reached and has no saved resources.", args[0]);

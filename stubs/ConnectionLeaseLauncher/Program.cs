@@ -25,9 +25,14 @@ static class Program
 		}
 
 		string address = File.ReadAllLines(lease).Where(l => l.StartsWith("Address=")).Select(l => l.Substring(8)).FirstOrDefault();
+		if (address == null)
+		{
+			Console.WriteLine("Connection lease launcher: the lease {0} has no address, launch failed", lease);
+			return Failed;
+		}
 		Console.WriteLine("Connection lease launcher: {0} session \"{1}\" on {2} from lease {3} (correlation {4}, offline {5})",
 			telemetry ? "headless telemetry" : "opening", name, address, lease,
 			Environment.GetEnvironmentVariable("CL_CORRELATIONID"), Environment.GetEnvironmentVariable("CL_CLOUD_OFFLINE"));
-		return address == null ? Failed : Launched;
+		return Launched;
 	}
 }
