@@ -48,6 +48,19 @@ namespace Dazzle.Tests
 		}
 
 		[Fact]
+		public void ActivationWithoutTheInactivityActionReachesNoHandler()
+		{
+			bool invoked = false;
+			InactivityToastHandler.Instance.SetTestPremise((url, staySignedIn) => invoked = true);
+			var activator = new CWAHandleNotificationActivator();
+			activator.OnActivated("", Aumid);
+			activator.OnActivated("action=signout", Aumid);
+			Assert.False(invoked);
+			activator.OnActivated("action=signout&storeUrl=https%3A%2F%2Fs.example.test%2F", Aumid);
+			Assert.True(invoked);
+		}
+
+		[Fact]
 		public void StoreDeletionToastIsShown()
 		{
 			StoreDeletionToastHandler.ShowStoreDeletionToast();

@@ -14,14 +14,17 @@ namespace PushNotificationController
     }
 
     /// <summary>
-    /// Handles the activation of Dazzle's toasts: the button's arguments go to the inactivity toast handler.
+    /// Handles the activation of Dazzle's toasts: the inactivity toast's button arguments go to its handler.
     /// </summary>
     public class CWAHandleNotificationActivator : NotificationActivator
     {
         public override void OnActivated(string arguments, string appUserModelId)
         {
             Tracer.DServices.Trace("Toast activated for " + appUserModelId + ": " + arguments);
-            InactivityToastHandler.Instance.InvokeHandler(QueryString.Parse(arguments));
+            QueryString args = QueryString.Parse(arguments);
+            // Only the inactivity toast's buttons carry an action and the store; other activations are only traced.
+            if ((args["action"] == "staysignedin" || args["action"] == "signout") && args["storeUrl"] != null)
+                InactivityToastHandler.Instance.InvokeHandler(args);
         }
     }
 
