@@ -18,9 +18,8 @@ namespace Dazzle.Launcher
 	/// </summary>
 	public class LaunchMode : ILaunchMode
 	{
-		// The connection-lease launcher's exit codes.
+		// The connection-lease launcher's exit code for a launched session (3 asks for an ICA launch, others are failures).
 		const int LEASE_LAUNCHED = 0;
-		const int LEASE_NEEDS_ICA = 3;
 
 		readonly LaunchProgressUI progressUI;
 		LaunchResult? icaResult;
@@ -114,7 +113,7 @@ namespace Dazzle.Launcher
 
 			if (!telemetry && answer != LEASE_LAUNCHED)
 			{
-				// The ICA launch, if one waits for this answer (LEASE_NEEDS_ICA or a failure), resumes and its result is the launch's.
+				// The ICA launch, if one waits for this answer (ICA needed or a failure), resumes and its result is the launch's.
 				icaResult = null;
 				LaunchHandler.RaiseResumeIcaLaunch(resourceId);
 				return icaResult ?? LaunchResult.FailToConnect;
