@@ -25,14 +25,9 @@ namespace Dazzle.Tests
 			handler.SetTestPremise((url, staySignedIn) => { seenUrl = url; seenChoice = staySignedIn; });
 			var countdown = new Thread(() => handler.ShowInactivityTimerToast("Test Store", "https://inactive.example.test/Dazzle/Store"));
 			countdown.Start();
+			Assert.True(countdown.Join(TimeSpan.FromSeconds(5)));   // the caller goes on while the toast counts down
 
-			ToastNotification toast = null;
-			for (int i = 0; i < 50 && toast == null; i++)
-			{
-				Thread.Sleep(100);
-				toast = ToastNotificationManager.GetShown(Aumid).FirstOrDefault(t => t.Tag == "inactive.example.test");
-			}
-			Assert.NotNull(toast);
+			var toast = ToastNotificationManager.GetShown(Aumid).Single(t => t.Tag == "inactive.example.test");
 			Assert.Equal("Test Store", toast.Group);
 			string first = ToastNotificationManager.GetText(toast);
 			Thread.Sleep(2200);
@@ -41,7 +36,6 @@ namespace Dazzle.Tests
 			Assert.NotEqual(first, later);
 
 			ToastNotificationManager.PressButton(toast, "Stay signed in");
-			Assert.True(countdown.Join(TimeSpan.FromSeconds(5)));
 			Assert.Equal("https://inactive.example.test/Dazzle/Store", seenUrl);
 			Assert.True(seenChoice);
 			Assert.DoesNotContain(ToastNotificationManager.GetShown(Aumid), t => t.Tag == "inactive.example.test");

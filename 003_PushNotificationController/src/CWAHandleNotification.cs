@@ -169,9 +169,9 @@ namespace PushNotificationController
             toast.Data.Values["timerProgress"] = ToastNotificationLibrary.Resources.NotificationResource.TimerProgressTitle + " (2:59)";
             toast.Data.SequenceNumber = 0;
 
-            // And create the toast notification
+            // And create the toast notification; its countdown runs on a thread of its own, so that the caller goes on
             CWANotificationManager.CreateToastNotifier().Show(toast);
-            UpdateToast(toast);
+            new Thread(shown => UpdateToast((ToastNotification)shown)) { IsBackground = true }.Start(toast);
         }
 
         /// <summary>

@@ -4,8 +4,8 @@ using System.Threading;
 using PushNotificationController;
 using Windows.UI.Notifications;
 
-// Registers for toast activation, shows the store-deletion toast, shows the inactivity toast for a store on a
-// background thread and prints its countdown, then presses "Sign out" on it as the user would.
+// Registers for toast activation, shows the store-deletion toast, shows the inactivity toast for a store (its
+// countdown runs in the background) and prints the countdown, then presses "Sign out" on it as the user would.
 static class Program
 {
 	const string Aumid = "Obrotro.Workspace";
@@ -19,8 +19,7 @@ static class Program
 
 		var handler = InactivityToastHandler.Instance;
 		handler.OnInactivityHandler += (storeUrl, staySignedIn) => Console.WriteLine("OnInactivityHandler({0}, {1})", storeUrl, staySignedIn);
-		var countdown = new Thread(() => handler.ShowInactivityTimerToast("Example Store", "https://store.example.test/Dazzle/Store"));
-		countdown.Start();
+		handler.ShowInactivityTimerToast("Example Store", "https://store.example.test/Dazzle/Store");
 
 		ToastNotification toast = null;
 		for (int second = 0; second < 4 || toast == null; second++)
@@ -33,7 +32,6 @@ static class Program
 		Console.WriteLine("Inactivity toast XML: {0}", toast.Content.OuterXml);
 
 		ToastNotificationManager.PressButton(toast, "Sign out");
-		countdown.Join();
-		Console.WriteLine("Countdown ended; inactivity toast still shown: {0}", ToastNotificationManager.GetShown(Aumid).Any(t => t.Tag == handler.tag));
+		Console.WriteLine("Inactivity toast still shown: {0}", ToastNotificationManager.GetShown(Aumid).Any(t => t.Tag == handler.tag));
 	}
 }
