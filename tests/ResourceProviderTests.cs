@@ -61,6 +61,7 @@ namespace Dazzle.Tests
 			settings.HideStore = true;
 			settings.AutoRemoveUnsubscribedApps = false;
 			settings.StoreConfigurationStatus = StoreConfigurationStatus.configPending;
+			Assert.Equal(StoreConfigurationStatus.configPending, new ProviderSettings(store).StoreConfigurationStatus);   // read first
 			var reread = new ProviderSettings(store);
 			Assert.True(reread.HideStore);
 			Assert.False(reread.AutoRemoveUnsubscribedApps);

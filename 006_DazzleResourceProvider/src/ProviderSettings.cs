@@ -312,7 +312,7 @@ namespace Dazzle.ResourceProvider
 
         public Dazzle.Model.StoreConfigurationStatus StoreConfigurationStatus
         {
-            get { return _storeConfigStatus; }
+            get { Load(); return _storeConfigStatus; }
             set { _storeConfigStatus = value; SetReg(pStoreConfigStatus, value.ToString()); }
         }
         Dazzle.Model.StoreConfigurationStatus _storeConfigStatus;

@@ -58,7 +58,8 @@ namespace Dazzle.ResourceProvider
 				foreach (var name in new[] { "ID", "StoreGuid", "UserGuid", "UserName", "ServiceRecordId" })
 					doc.DocumentElement.SetAttribute(name, (string)identity[name]);
 				if (identity["AdvancedWorkspaceResiliencyEnabled"] != null)
-					Registry.CurrentUser.CreateSubKey(SitesKey + (string)identity["ID"]).SetValue("AdvancedWorkspaceResiliencyEnabled", (string)identity["AdvancedWorkspaceResiliencyEnabled"]);
+					using (var siteKey = Registry.CurrentUser.CreateSubKey(SitesKey + (string)identity["ID"]))
+						siteKey.SetValue("AdvancedWorkspaceResiliencyEnabled", (string)identity["AdvancedWorkspaceResiliencyEnabled"]);
 			}
 			catch (WebException e) when (e.Response == null)
 			{
