@@ -165,7 +165,7 @@ namespace FeatureFlagDotNetHelper
                 // Read path where receiver is installed under HKLM
                 using (RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(CWARegistryLocation))
                 {
-                    if (key != null)
+                    if (key?.GetValue(CWALaunchLocation) != null)
                         sDir = key.GetValue(CWALaunchLocation).ToString();
                     else
                     {
