@@ -36,7 +36,7 @@ public sealed class BrandingHelperUI
 			try
 			{
 				_hObrotroBrandHelper = BrandingHelper.BrandingHelper.GetBrandingDLLHandle(path);
-				if (_hObrotroBrandHelper != null)
+				if (_hObrotroBrandHelper != IntPtr.Zero)
 				{
 					IntPtr ptrGetImage = BrandingHelper.BrandingHelper.GetProcAddress(_hObrotroBrandHelper, "GetImage");
 					IntPtr ptrUpdatePinProperty = BrandingHelper.BrandingHelper.GetProcAddress(_hObrotroBrandHelper, "UpdatePinProperty");
@@ -161,8 +161,11 @@ public sealed class BrandingHelperUI
                         System.Drawing.Icon bigImg = brandLib.GetImage(CWA_CoreBrandingIcon, 128, 128);
 
                         IntPtr hWnd = (new WindowInteropHelper(WindowObj)).EnsureHandle();
-                        SendMessage(hWnd, WM_SETICON, ICON_SMALL, smallImg.Handle);
-                        SendMessage(hWnd, WM_SETICON, ICON_BIG, bigImg.Handle);
+                        if (smallImg != null && bigImg != null)
+                        {
+                            SendMessage(hWnd, WM_SETICON, ICON_SMALL, smallImg.Handle);
+                            SendMessage(hWnd, WM_SETICON, ICON_BIG, bigImg.Handle);
+                        }
                         if (bUpdatePinProerty)
                             brandLib.UpdatePinProperty(hWnd, System.Diagnostics.Process.GetCurrentProcess().ProcessName);
                     }
