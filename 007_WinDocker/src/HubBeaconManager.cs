@@ -68,6 +68,7 @@ namespace WinDocker
                             RegistryKey manh = manKeys.OpenSubKey(subHub);
                             string friendlyName = (string)(manh.GetValue("friendlyName", null));
                             string hubip = (string)(manh.GetValue("ip", null));
+                            manh.Close();
                             if (!ManualBeaconExist(hubip))
                             {
                                 var item = new HubBeacon(friendlyName, hubip, false, HubBeaconStatus.StatusDisconnected);
@@ -76,7 +77,10 @@ namespace WinDocker
                                 item.IsFavorite = IsFavorite(item);
                                 if (DockerApi.AddNewDialServer(item.IPV4Addr, item.BlueToothAddress))
                                 {
-                                    _beaconList.Add(item);
+                                    lock (_syncRoot)
+                                    {
+                                        _beaconList.Add(item);
+                                    }
                                 }
                             }
                         }
@@ -88,6 +92,13 @@ namespace WinDocker
                 System.Diagnostics.Trace.WriteLine("Unexpected error happens when trying to read manual Hub");
             }
         }
+        private static bool ManualBeaconInRegistry(string address)
+        {
+            using (RegistryKey manh = Registry.CurrentUser.OpenSubKey(MANUAL_KEY_PATH + "\\" + address))
+            {
+                return manh != null;
+            }
+        }
         private void TimerAction(object sender, System.Timers.ElapsedEventArgs e)
         {
             lock (_syncRoot)
@@ -96,7 +107,7 @@ namespace WinDocker
                 foreach (var b in _beaconList)
                 {
                     if ((((System.DateTimeOffset.Now - b.LastUpdateTime).TotalSeconds > EXPIRATION_TIME && b.BlueToothAddress.Length == 17) ||
-                        (b.BlueToothAddress.Length < 17 && Microsoft.Win32.Registry.CurrentUser.OpenSubKey(MANUAL_KEY_PATH + "\\" + b.BlueToothAddress) == null)) && 
+                        (b.BlueToothAddress.Length < 17 && !ManualBeaconInRegistry(b.BlueToothAddress))) && 
                         b.Status == HubBeaconStatus.StatusDisconnected)
                     {
                         System.Windows.Application.Current.Dispatcher.BeginInvoke(
@@ -201,7 +212,7 @@ namespace WinDocker
                             string friendlyName = Marshal.PtrToStringAnsi(name);
                             Marshal.FreeHGlobal(name);
                            
-                            System.Windows.Application.Current.Dispatcher.Invoke(
+                            System.Windows.Application.Current.Dispatcher.BeginInvoke(
                                 new Action(() =>
                                 {
                                     b.FriendlyName = friendlyName;
@@ -287,7 +298,9 @@ namespace WinDocker
                     {
                         lock (_syncRoot)
                         {
-                            _beaconList.Add(item);
+                            // a refresh and the added event may both have passed the check above for the same hub
+                            if (!_beaconList.Any(b => b.BlueToothAddress == item.BlueToothAddress))
+                                _beaconList.Add(item);
                         }
 
                     }));

@@ -62,7 +62,7 @@ namespace WinDocker
             {
                 using (RegistryKey manual = Registry.CurrentUser.CreateSubKey(MANUAL_KEY_PATH))
                 {
-                    if (manual.OpenSubKey(ip) != null)
+                    if (Array.IndexOf(manual.GetSubKeyNames(), ip) >= 0)
                     {
                         message = Properties.Resources.ManageHubAddAlready;
                         return false;

@@ -50,6 +50,8 @@ namespace WinDocker
         private bool _lidStatusConfigure = true;
         private static LidStatus _lidStatus;
         private const int WM_POWERBROADCAST = 0x0218;
+        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
         public MainWindow() : base(WIDTH, HEIGHT)
         {
             SystemEvents.DisplaySettingsChanged += new EventHandler((o, e) =>
@@ -104,7 +106,12 @@ namespace WinDocker
             DPIChanged += (o, e) =>
             {
                 if(_systrayIcon.Icon != null)
+                {
+                    var oldIcon = _systrayIcon.Icon;
                     _systrayIcon.Icon = System.Drawing.Icon.FromHandle(WinDocker.Resources.wsh_line_512_new.GetHicon());
+                    DestroyIcon(oldIcon.Handle);
+                    oldIcon.Dispose();
+                }
             };
             WinDocker.Properties.Resources.Culture = System.Globalization.CultureInfo.CurrentCulture;
             InitializeComponent();
@@ -258,6 +265,7 @@ namespace WinDocker
                         Trace.WriteLine("WinDocker: Get Close message");
                         DockerApi.StopAllDisplayConnections();
                         _lidStatus.UnregisterLidEventNotifications();
+                        _systrayIcon.Dispose();
                         Application.Current.Shutdown();
                         break;
                     }
@@ -549,6 +557,9 @@ namespace WinDocker
                     {
                         beacon.Status = HubBeaconStatus.StatusExtend;
                     }
+                    // the display is connected without the mouse: the lid status still relates to the connection
+                    _connectedBeacon = beacon;
+                    _lidStatus.PreventMonitorPowerdown();
                     ListViewItem mouseFailureItem = FavoriteBeaconListListView.ItemContainerGenerator.ContainerFromItem(beacon) as ListViewItem;
                     if (mouseFailureItem != null)
                     {
