@@ -104,12 +104,12 @@ namespace Dazzle.Tests
 		}
 
 		public LaunchResult LaunchViaICAFile(IProvider store, IGlobalState state, string resourceId, string obrotroId, string cmdline,
-			Program.ReconnectAction icaReconnectAction, bool isRequestForPreLaunch, string strJasonLaunchParam, bool isVprefer,
+			Program.ReconnectAction icaReconnectAction, bool isRequestForPreLaunch, string strJsonLaunchParam, bool isVprefer,
 			string transactionId, string resourceName, bool isIcaFileTobeSaved)
 		{
 			Calls.Add("ICA");
 			return mode.LaunchViaICAFile(store, state, resourceId, obrotroId, cmdline, icaReconnectAction, isRequestForPreLaunch,
-				strJasonLaunchParam, isVprefer, transactionId, resourceName, isIcaFileTobeSaved);
+				strJsonLaunchParam, isVprefer, transactionId, resourceName, isIcaFileTobeSaved);
 		}
 
 		public LaunchResult LaunchViaConnectionLease(IProvider store, string obrotroId, Dictionary<string, string> clLaunchArgs)

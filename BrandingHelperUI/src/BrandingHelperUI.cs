@@ -28,7 +28,7 @@ public sealed class BrandingHelperUI
 		#endregion
 		
 		#region Public,Private Methods
-		private bool IntializeBrandingUILibrary(string path)
+		private bool InitializeBrandingUILibrary(string path)
 		{
 			if (_hObrotroBrandHelper != null && _PtrGetImageHandler != null)
 				return true;
@@ -71,7 +71,7 @@ public sealed class BrandingHelperUI
 	#region Public Methods
 	public bool Init(string path = "")
 	{
-		return IntializeBrandingUILibrary(path);
+		return InitializeBrandingUILibrary(path);
 	}
 		
 	public System.Drawing.Icon GetImage(int imageType, int cx = 0, int cy = 0)

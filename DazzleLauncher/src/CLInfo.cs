@@ -14,13 +14,13 @@ namespace Dazzle.Launcher
             LeaseType = leaseType;
             LeaseVersion = leaseVersion;
             DisplayName = displayName;
-            bool launchMode;
+            bool preferenceParsed;
             LaunchPreference preference;
-            launchMode = Enum.TryParse(leasePreference, true, out preference);
+            preferenceParsed = Enum.TryParse(leasePreference, true, out preference);
             Preference = preference;
             if (LeaseSupported)
             {
-                if (string.IsNullOrWhiteSpace(resourceKey) || !launchMode)
+                if (string.IsNullOrWhiteSpace(resourceKey) || !preferenceParsed)
                 {
                     LeaseSupported = false;
                 }

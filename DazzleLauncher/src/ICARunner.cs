@@ -12,7 +12,7 @@ namespace Dazzle.Launcher
     public static class ICARunner
     {
         static readonly TimeSpan LAUNCH_DIALOG_DELAY = TimeSpan.FromSeconds(3);
-        public static string strJasonParam = "";
+        public static string strJsonParam = "";
         public static TelemetryLaunch telemetryLaunch = new TelemetryLaunch();
 
         // ICA file parameters used for pre-launch
@@ -26,10 +26,10 @@ namespace Dazzle.Launcher
         // Attempt to initiate an ICA launch via ICA file collection
         public static void ResumeIcaLaunch(object sender, EventArgs e, ILaunchMode mode, IProvider store, IGlobalState state,
             string resourceId, string obrotroId, string cmdline, Program.ReconnectAction icaReconnectAction, bool isRequestForPreLaunch,
-            string strJasonLaunchParam, bool isVprefer, String transactionId, string resourceName)
+            string strJsonLaunchParam, bool isVprefer, String transactionId, string resourceName)
         {
             Tracer.ConnectionLeasing.Trace(TraceKind.verbose, "Resuming the ICA Launch");
-             mode.LaunchViaICAFile(store, state, resourceId, obrotroId, cmdline, icaReconnectAction, isRequestForPreLaunch, strJasonLaunchParam, isVprefer, transactionId, resourceName, false);
+             mode.LaunchViaICAFile(store, state, resourceId, obrotroId, cmdline, icaReconnectAction, isRequestForPreLaunch, strJsonLaunchParam, isVprefer, transactionId, resourceName, false);
         }
 
         public static BaseClassLibrary.SessionLaunchEvent.LaunchResult Launch(IProvider store, IGlobalState state,
@@ -139,22 +139,22 @@ namespace Dazzle.Launcher
         }
 
         public static string GetICAFileRetryLoop(IICAProvider icastore, string resourceId, LaunchProgressUI launchProgressUI, out string url,
-            bool isRequestForPreLaunch, string strJasonLaunchParam, TimeSpan LaunchTimeout, string transactionId)
+            bool isRequestForPreLaunch, string strJsonLaunchParam, TimeSpan LaunchTimeout, string transactionId)
         {
-            var lauchTime = DateTime.Now + LaunchTimeout;
+            var launchTime = DateTime.Now + LaunchTimeout;
 
             int unavailableAttempts = 1;
             var ex = new RetryException { retryKey = null };
             ex.retrySpan = new TimeSpan();
 
-            while (DateTime.Now + ex.retrySpan < lauchTime)
+            while (DateTime.Now + ex.retrySpan < launchTime)
             {
                 System.Threading.Thread.Sleep(ex.retrySpan);
                 if (launchProgressUI.Cancelled)
                     throw new CommsError(icastore, "Launch cancelled");
                 try
                 {
-                    icastore.SetLaunchParam(strJasonLaunchParam);
+                    icastore.SetLaunchParam(strJsonLaunchParam);
                     var contents = icastore.GetICAFile(resourceId, ex.retryKey, true, out url, isRequestForPreLaunch, transactionId);
 
                     // Replace the refIF & refcd names with modified refif & refgfx names & this will be reverted after the file is saved

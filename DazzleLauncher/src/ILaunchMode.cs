@@ -13,7 +13,7 @@ namespace Dazzle.Launcher
 														  string cmdline,
 														  Program.ReconnectAction icaReconnectAction,
 														  bool isRequestForPreLaunch,
-														  string strJasonLaunchParam,
+														  string strJsonLaunchParam,
 														  bool isVprefer,
 														  string transactionId,
 														  string resourceName,

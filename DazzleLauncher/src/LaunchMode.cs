@@ -56,7 +56,7 @@ namespace Dazzle.Launcher
 		}
 
 		public LaunchResult LaunchViaICAFile(IProvider store, IGlobalState state, string resourceId, string obrotroId, string cmdline,
-			Program.ReconnectAction icaReconnectAction, bool isRequestForPreLaunch, string strJasonLaunchParam, bool isVprefer,
+			Program.ReconnectAction icaReconnectAction, bool isRequestForPreLaunch, string strJsonLaunchParam, bool isVprefer,
 			string transactionId, string resourceName, bool isIcaFileTobeSaved)
 		{
 			icaResult = LaunchResult.GeneralError;
@@ -66,7 +66,7 @@ namespace Dazzle.Launcher
 				var settings = (store as StoreProvider)?.Settings ?? ProviderSettings.Default;
 				string url;
 				string contents = ICARunner.GetICAFileRetryLoop((IICAProvider)store, resourceId, progressUI, out url, isRequestForPreLaunch,
-					strJasonLaunchParam, settings.LaunchTimeout, transactionId);
+					strJsonLaunchParam, settings.LaunchTimeout, transactionId);
 				File.WriteAllText(icaFile, contents);
 				Tracer.Launch.Trace(TraceKind.api, "{0}: ICA file for {1} from {2} saved to {3}", transactionId, resourceName, url, icaFile);
 

@@ -108,7 +108,7 @@ namespace Dazzle.Launcher
             Console.CancelKeyPress += (sender, e) => { progress.Cancelled = true; e.Cancel = true; };
 
             LaunchResult result = ICARunner.Launch(store, null, new LaunchMode(progress), resource.RID, resource.RID, resource.LaunchCommandLine,
-                ReconnectAction.None, resource.IsPreLaunchResource, ICARunner.strJasonParam, Guid.NewGuid().ToString(), resource.VPrefer, clinfo, cloudOffline);
+                ReconnectAction.None, resource.IsPreLaunchResource, ICARunner.strJsonParam, Guid.NewGuid().ToString(), resource.VPrefer, clinfo, cloudOffline);
             Console.WriteLine("Launch of {0} ({1}): {2}", resource.FriendlyName, resource.RID, result);
 
             // A telemetry launch is scheduled: stay until it has fired and reported.

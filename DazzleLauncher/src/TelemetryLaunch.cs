@@ -125,11 +125,11 @@ namespace Dazzle.Launcher
 			bool telemetryTriggered = false;
 
 			if (!IsTelemetryLaunchTimerRunning()) {
-				LeasePropertiesResponseModel leaseProperteisResponseModel = store.GetLeasePropertiesResponse(false);
+				LeasePropertiesResponseModel leasePropertiesResponseModel = store.GetLeasePropertiesResponse(false);
 
-				if (IsTelemetryLaunchFeasible(leaseProperteisResponseModel) &&
-					IsItTimeToTriggerTelemetryLaunch(store.ID, leaseProperteisResponseModel)) {
-					SetTelemetryLaunchTimer(store, leaseProperteisResponseModel, mode, obrotroId, launchArgs);
+				if (IsTelemetryLaunchFeasible(leasePropertiesResponseModel) &&
+					IsItTimeToTriggerTelemetryLaunch(store.ID, leasePropertiesResponseModel)) {
+					SetTelemetryLaunchTimer(store, leasePropertiesResponseModel, mode, obrotroId, launchArgs);
 					telemetryTriggered = true;
 				}
 			}

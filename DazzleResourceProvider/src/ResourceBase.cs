@@ -743,8 +743,8 @@ namespace Dazzle.ResourceProvider
 								{
 									using (Microsoft.Win32.RegistryKey skey = rkey.OpenSubKey(subkey))
 									{
-										String obroTroId = skey.GetValue("ObrotroID") as String;
-										if (this.RID == obroTroId)
+										String obrotroId = skey.GetValue("ObrotroID") as String;
+										if (this.RID == obrotroId)
 										{
 											String launchString = skey.GetValue("LaunchString") as String;
 											if (launchString != null)

@@ -193,7 +193,7 @@ namespace FeatureFlagDotNetHelper
         }
 
         //Load FeatureFlagHelper dll and initialize dll exporte unmanaged methods delegates
-        private bool IntializeFeatureFlagLibrary(string path)
+        private bool InitializeFeatureFlagLibrary(string path)
         {
             //If Library is already loaded, return
             if (_hFeatureFlagHelper != IntPtr.Zero &&
@@ -288,7 +288,7 @@ namespace FeatureFlagDotNetHelper
                     IntPtr intReconnectionPromptEnabled = GetProcAddress(_hFeatureFlagHelper, "isReconnectionPromptEnabled");
                     IntPtr intUseWorkspaceBrowserSSO = GetProcAddress(_hFeatureFlagHelper, "isWorkspaceBrowserSSOEnabled");
                     IntPtr intNewLaunchExpEnabled = GetProcAddress(_hFeatureFlagHelper, "isNewLaunchExpEnabled");
-                    IntPtr intMetroInstrumentationEnabled = GetProcAddress(_hFeatureFlagHelper, "isPerformanceInstrumentationEnabled");
+                    IntPtr intPerformanceInstrumentationEnabled = GetProcAddress(_hFeatureFlagHelper, "isPerformanceInstrumentationEnabled");
                     IntPtr intAppProtectionAntiDllInjectionEnabled = GetProcAddress(_hFeatureFlagHelper, "isAppProtectionAntiDllInjectionEnabled");
                     if (intFeatureEnabled != IntPtr.Zero &&
                         intFeatureFlagStringValue != IntPtr.Zero &&
@@ -317,7 +317,7 @@ namespace FeatureFlagDotNetHelper
                         intStartMenuActionsSupportEnabled != IntPtr.Zero &&
                         intReconnectionPromptEnabled != IntPtr.Zero &&
                         intNewLaunchExpEnabled != IntPtr.Zero &&
-                        intMetroInstrumentationEnabled != IntPtr.Zero &&
+                        intPerformanceInstrumentationEnabled != IntPtr.Zero &&
                         intAppProtectionAntiDllInjectionEnabled != IntPtr.Zero)
                         
                     {
@@ -348,7 +348,7 @@ namespace FeatureFlagDotNetHelper
                         _ptrisStartMenuActionsSupportEnabledHandler = (isStartMenuActionsSupportEnabledHandler)Marshal.GetDelegateForFunctionPointer(intStartMenuActionsSupportEnabled, typeof(isStartMenuActionsSupportEnabledHandler));
                         _ptrisReconnectionPromptEnabledHandler = (isReconnectionPromptEnabledHandler)Marshal.GetDelegateForFunctionPointer(intReconnectionPromptEnabled, typeof(isReconnectionPromptEnabledHandler));
                         _ptrisNewLaunchExpEnabledHandler = (isNewLaunchExpEnabledHandler)Marshal.GetDelegateForFunctionPointer(intNewLaunchExpEnabled, typeof(isNewLaunchExpEnabledHandler));
-                        _ptrisPerformanceInstrumentationEnabledHandler = (isPerformanceInstrumentationEnabledHandler)Marshal.GetDelegateForFunctionPointer(intMetroInstrumentationEnabled, typeof(isPerformanceInstrumentationEnabledHandler));
+                        _ptrisPerformanceInstrumentationEnabledHandler = (isPerformanceInstrumentationEnabledHandler)Marshal.GetDelegateForFunctionPointer(intPerformanceInstrumentationEnabled, typeof(isPerformanceInstrumentationEnabledHandler));
                         _ptrisAppProtectionAntiDllInjectionEnabledHandler = (isAppProtectionAntiDllInjectionEnabledHandler)Marshal.GetDelegateForFunctionPointer(intAppProtectionAntiDllInjectionEnabled, typeof(isAppProtectionAntiDllInjectionEnabledHandler));
                         bdllstatus = true;
                     }
@@ -374,7 +374,7 @@ namespace FeatureFlagDotNetHelper
         //Initialize feature flag helper
         public bool Init(string path = "")
         {
-           return IntializeFeatureFlagLibrary(path);
+           return InitializeFeatureFlagLibrary(path);
         }
 
         //Check if feature is enabled or not
@@ -840,19 +840,19 @@ namespace FeatureFlagDotNetHelper
 
         public bool isPerformanceInstrumentationEnabled()
         {
-            bool isMetroInstrumentationEnabled = false;
+            bool isPerformanceInstrumentationEnabled = false;
             try
             {
                 if (_ptrisPerformanceInstrumentationEnabledHandler != null)
                 {
-                    isMetroInstrumentationEnabled = _ptrisPerformanceInstrumentationEnabledHandler();
+                    isPerformanceInstrumentationEnabled = _ptrisPerformanceInstrumentationEnabledHandler();
                 }
             }
             catch
             {
             }
 
-            return isMetroInstrumentationEnabled;
+            return isPerformanceInstrumentationEnabled;
 
         }
 

@@ -86,7 +86,7 @@ namespace PushNotificationController
         public ToastNotification toast;
         public string tag = "";
         public string group = "";
-        public string amuid = "Obrotro.Workspace";
+        public string aumid = "Obrotro.Workspace";
 
         public InactivityToastHandler()
         {
@@ -180,7 +180,7 @@ namespace PushNotificationController
         public void ClearInactivityToastHistory(string tag, string group)
         {
             Tracer.Misc.Trace("InactivityTimer: Toast History clear called = " + tag + " and " + group);
-            ToastNotificationManager.History.Remove(tag, group, amuid);
+            ToastNotificationManager.History.Remove(tag, group, aumid);
         }
 
         /// <summary>
