@@ -155,7 +155,7 @@ namespace Dazzle.ResourceProvider
 
 			child = Utils.GetChildByTagName(e, "LaunchCommandLine");
 			if (child != null)
-				this.LaunchCommandLine = Convert.ToString(child.InnerText);
+				this.LaunchCommandLine = child.InnerText;
 
 			child = Utils.GetChildByTagName(e, "Keywords");
 			if (child != null)

@@ -13,7 +13,7 @@ namespace FeatureFlagDotNetHelper
         public const string Receiver = "Receiver";
         public const string FeatureFlagHelperDLL = "\\FeatureFlagHelper.dll";
 
-        nint _hFeatureFlagHelper; //FeatureFlagHelper Dll handler
+        IntPtr _hFeatureFlagHelper; //FeatureFlagHelper Dll handler
 
         /// <summary>
         /// FeatureFlag Dll exports - Begin
@@ -189,7 +189,7 @@ namespace FeatureFlagDotNetHelper
         //Initialize class members
         private FeatureFlagDotNetHelper()
         {
-            _hFeatureFlagHelper = new IntPtr(0);
+            _hFeatureFlagHelper = IntPtr.Zero;
         }
 
         //Load FeatureFlagHelper dll and initialize dll exporte unmanaged methods delegates

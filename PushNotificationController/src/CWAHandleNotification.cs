@@ -190,7 +190,7 @@ namespace PushNotificationController
         {
             int timerTotalMinutes = 3;
             DateTime startTime = DateTime.UtcNow;
-            DateTime endTime = startTime.AddMinutes((double)timerTotalMinutes);
+            DateTime endTime = startTime.AddMinutes(timerTotalMinutes);
             toast.Data.SequenceNumber = 0;
             NotificationUpdateResult result;
             // Update the toast progress while there is still time left        
@@ -213,7 +213,7 @@ namespace PushNotificationController
         public void InvokeHandler(QueryString tfArgument)
         {
             Tracer.Misc.Trace("InactivityTimer: Invoke handler on click store = " + tfArgument["storeUrl"] + " and ID = " + tfArgument["ID"]);
-            var isstaySignedIn = tfArgument["action"] == "staysignedin" ? true : false;
+            var isstaySignedIn = tfArgument["action"] == "staysignedin";
             OnInactivityHandler?.Invoke(tfArgument["storeUrl"], isstaySignedIn);
         }
 

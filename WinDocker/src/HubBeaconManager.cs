@@ -147,9 +147,9 @@ namespace WinDocker
                 UUID_STR.Equals(proximityBeaconFrame.UuidAsString))
             {
                 System.Diagnostics.Trace.WriteLine("Proximity Beacon Frame (iBeacon compatible) Possible Hub beacon?");
-                System.Diagnostics.Trace.WriteLine("Uuid: " + ((UniversalBeacon.Library.Core.Entities.ProximityBeaconFrame)beacon.BeaconFrames[0]).UuidAsString);
-                System.Diagnostics.Trace.WriteLine("Major: " + ((UniversalBeacon.Library.Core.Entities.ProximityBeaconFrame)beacon.BeaconFrames[0]).MajorAsString);
-                System.Diagnostics.Trace.WriteLine("Major: " + ((UniversalBeacon.Library.Core.Entities.ProximityBeaconFrame)beacon.BeaconFrames[0]).MinorAsString);
+                System.Diagnostics.Trace.WriteLine("Uuid: " + proximityBeaconFrame.UuidAsString);
+                System.Diagnostics.Trace.WriteLine("Major: " + proximityBeaconFrame.MajorAsString);
+                System.Diagnostics.Trace.WriteLine("Major: " + proximityBeaconFrame.MinorAsString);
                 await System.Threading.Tasks.Task.Run(() => AddNewBeacon(beacon));
             }
         }

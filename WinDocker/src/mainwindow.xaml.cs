@@ -200,7 +200,7 @@ namespace WinDocker
                 {
                     if (rsk != null)
                     {
-                        return ((string)rsk.GetValue("LidStatusDisconnectEnable")).Equals("True") ? true : false;
+                        return ((string)rsk.GetValue("LidStatusDisconnectEnable")).Equals("True");
                     }
                     else
                     {
@@ -248,16 +248,14 @@ namespace WinDocker
         {
             base.OnSourceInitialized(e);
             var helper = new WindowInteropHelper(this);
-            IntPtr hawd = helper.Handle;
             
-            _lidStatus.RegisterLidEventNotifications(hawd);
+            _lidStatus.RegisterLidEventNotifications(helper.Handle);
 
             var source = PresentationSource.FromVisual(this) as HwndSource;
             source.AddHook(WndProc);
         }
         IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
-            int wparam = wParam.ToInt32();
             switch (msg)
             {
                 case NativeHelpers.WinMessageHelper.WM_CLOSE:
@@ -448,7 +446,6 @@ namespace WinDocker
                     if (status == HubBeaconStatus.StatusDisconnected)
                     {
                         Trace.WriteLine(@"StatusCallback: hub display connection is disconnected!");
-                        var oldStats = beacon.Status;
                         beacon.Status = HubBeaconStatus.StatusDisconnecting;
                         DockerApi.StopDisplayConnection(beacon.BlueToothAddress);
                         DisplayErrorMessage(error);
