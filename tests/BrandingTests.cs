@@ -13,7 +13,7 @@ using FeatureFlags = FeatureFlagDotNetHelper.FeatureFlagDotNetHelper;
 
 namespace Dazzle.Tests
 {
-	// Windows Forms under Xvfb: branding (B1) and the launcher's task dialog (L5), one after the other.
+	// Windows Forms under Xvfb: branding and the launcher's task dialog, one after the other.
 	public class BrandingTests
 	{
 		const int WM_GETICON = 0x007F;
