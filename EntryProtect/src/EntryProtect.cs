@@ -73,7 +73,7 @@ public static class EntryProtect
     private const int SM_CYSMICON = 50;
 
     [DllImport("kernel32", EntryPoint = "GetProcAddress", SetLastError = true)]
-    private static extern IntPtr GetProcAddressOrdinal(IntPtr hModule, Int32 procName);
+    private static extern IntPtr GetProcAddressOrdinal(IntPtr hModule, Int32 ordinal);
 
     [DllImport("kernel32.dll", CharSet = CharSet.Auto, SetLastError = true)]
     static extern IntPtr GetModuleHandle(string moduleName);
